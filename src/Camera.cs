@@ -368,7 +368,7 @@ namespace ASCOM.SDK2
             get
             {
                 tl.LogMessage("BayerOffsetY Get Get", "Not implemented");
-                throw new ASCOM.PropertyNotImplementedException("BayerOffsetX", true);
+                throw new ASCOM.PropertyNotImplementedException("BayerOffsetY", false);
             }
         }
 
