@@ -20,7 +20,7 @@ namespace ASCOM.SDK2.Tests
             Camera.UnregisterASCOM(typeof(Camera));
         }
 
-        internal static Camera Connect(int index)
+        static Camera Connect(int index)
         {
             Camera camera = new Camera();
             camera.CameraIndex = index;
