@@ -135,6 +135,18 @@ namespace ATMCD32CS
             return value >= 0 && value < count;
         }
 
+        // A text as the SDK hands it back: at most length characters.
+        static string Truncate(string text, int length)
+        {
+            return text.Substring(0, Math.Min(length, text.Length));
+        }
+
+        // The EM gain range widens from 300 to 1000 with advanced EM gain on.
+        static int EMGainHigh
+        {
+            get { return Cur.EMAdvanced ? 1000 : 300; }
+        }
+
         static bool IsGated
         {
             get { return Cur.Caps.ulCameraType == 18; }
@@ -268,7 +280,7 @@ namespace ATMCD32CS
         {
             uint ret = Check(true, InRange(index, Cur.Amps.Length));
             if (ret == DRV_SUCCESS)
-                name = Cur.Amps[index].Substring(0, Math.Min(length, Cur.Amps[index].Length));
+                name = Truncate(Cur.Amps[index], length);
             return ret;
         }
 
@@ -405,7 +417,7 @@ namespace ATMCD32CS
         {
             uint ret = Check(true, InRange(index, Cur.PreAmpGains.Length));
             if (ret == DRV_SUCCESS)
-                name = Cur.PreAmpGains[index].Substring(0, Math.Min(length, Cur.PreAmpGains[index].Length));
+                name = Truncate(Cur.PreAmpGains[index], length);
             return ret;
         }
 
@@ -414,21 +426,20 @@ namespace ATMCD32CS
             return Check(Has(Cur.Caps.ulSetFunctions, 512), InRange(index, Cur.PreAmpGains.Length));
         }
 
-        // The EM gain range widens from 300 to 1000 with advanced EM gain on.
         public uint GetEMGainRange(ref int low, ref int high)
         {
             uint ret = Check(Has(Cur.Caps.ulSetFunctions, 16), true);
             if (ret == DRV_SUCCESS)
             {
                 low = 0;
-                high = Cur.EMAdvanced ? 1000 : 300;
+                high = EMGainHigh;
             }
             return ret;
         }
 
         public uint SetEMCCDGain(int gain)
         {
-            return Check(Has(Cur.Caps.ulSetFunctions, 16), gain >= 0 && gain <= (Cur.EMAdvanced ? 1000 : 300));
+            return Check(Has(Cur.Caps.ulSetFunctions, 16), gain >= 0 && gain <= EMGainHigh);
         }
 
         public uint SetEMAdvanced(int state)
