@@ -49,9 +49,9 @@ namespace ASCOM.SDK2
 
         CameraStates cameraState = CameraStates.cameraIdle;
         /// <summary>
-        /// Indexed from the camera type, offset by 7 in GetCameraString.
+        /// Indexed by the camera type.
         /// </summary>
-        List<string> CameraList = new List<string> { "Andor iDus", "Andor Newton", "Andor Surcam", "Andor USB ICCD", "Andor Luca", "Reserved", "Andor iKon", "Andor InGaAs", "Andor iVac", "Unprogrammed Camera", "Andor Clara", "Andor USB iStar", "Andor Simcam", "Andor Neo", "Andor iXon Ultra", "Andor sCMOS", "Andor iVac CCD", "Andor Aspen", "Andor Ascent", "Andor Alta", "Andor AltaF", "Andor iKon-XL", "Andor Onyx", "Andor iStar-sCMOS", "Andor iKon-L" };
+        List<string> CameraList = new List<string> { "Andor PDA", "Andor iXon", "Andor ICCD", "Andor EMCCD", "Andor CCD", "Andor iStar", "Andor Video", "Andor iDus", "Andor Newton", "Andor Surcam", "Andor USB ICCD", "Andor Luca", "Reserved", "Andor iKon", "Andor InGaAs", "Andor iVac", "Unprogrammed Camera", "Andor Clara", "Andor USB iStar", "Andor Simcam", "Andor Neo", "Andor iXon Ultra", "Andor sCMOS", "Andor iVac CCD", "Andor Aspen", "Andor Ascent", "Andor Alta", "Andor AltaF", "Andor iKon-XL", "Andor Onyx", "Andor iStar-sCMOS", "Andor iKon-L" };
 
         #region Constructor and Setup
 
@@ -278,11 +278,16 @@ namespace ASCOM.SDK2
                     tl.LogMessage("Connected Set", "Disconnecting from camera ");
                     // On disconnect, the cooler is switched off and the shutter is set to mode 2,
                     // the same mode dark frames use, before the SDK is shut down. connectedState
-                    // is already false, so a failure here leaves the driver reporting
-                    // disconnected.
-                    CoolerOn = false;
-                    sdk2.SetShutter(1, 2, 27, 27);
-                    sdk2.ShutDown();
+                    // is already false, and the SDK is shut down even if these fail.
+                    try
+                    {
+                        CoolerOn = false;
+                        sdk2.SetShutter(1, 2, 27, 27);
+                    }
+                    finally
+                    {
+                        sdk2.ShutDown();
+                    }
                 }
             }
         }
@@ -518,7 +523,7 @@ namespace ASCOM.SDK2
         {
             get
             {
-                bool canSetCCDTemperature = (caps.ulFeatures & 4) != 0;
+                bool canSetCCDTemperature = (caps.ulSetFunctions & 4) != 0;
                 tl.LogMessage("CanSetCCDTemperature Get", canSetCCDTemperature.ToString());
                 return canSetCCDTemperature;
             }
@@ -1026,7 +1031,7 @@ namespace ASCOM.SDK2
                     tl.LogMessage("LastExposureStartTime Get", "Throwing InvalidOperationException because of a call to LastExposureStartTime before the first image has been taken!");
                     throw new System.InvalidOperationException("Call to LastExposureStartTime before the first image has been taken!");
                 }
-                // Local time, to the second, with no time zone.
+                // UTC, to the second.
                 string exposureStartString = exposureStart.ToString("yyyy-MM-ddTHH:mm:ss");
                 tl.LogMessage("LastExposureStartTime Get", exposureStartString.ToString());
                 return exposureStartString;
@@ -1090,7 +1095,7 @@ namespace ASCOM.SDK2
         {
             get
             {
-                DateTime now = DateTime.Now;
+                DateTime now = DateTime.UtcNow;
                 // Elapsed time in seconds since StartExposure stamped exposureStart.
                 double totalExposed = now.Subtract(exposureStart).TotalMilliseconds / 1000;
                 // For example, 2 s into a 5 s exposure gives 40. With a zero duration, any
@@ -1213,8 +1218,8 @@ namespace ASCOM.SDK2
 
         private string GetCameraString()
         {
-            // The CameraList index is the camera type minus 7.
-            uint modelName = this.CameraType - 7;
+            // The CameraList index is the camera type.
+            uint modelName = this.CameraType;
 
             return CameraList[(int)modelName]+": "+GetSerialNumberString();
         }
@@ -1854,7 +1859,7 @@ namespace ASCOM.SDK2
             // throws, LastExposure values already describe the exposure that did not start, but
             // ImageReady is not yet cleared.
             cameraLastExposureDuration = Duration;
-            exposureStart = DateTime.Now;
+            exposureStart = DateTime.UtcNow;
             // The ROI and binning held by roiManager reach the camera only here, at exposure
             // start. Changes made after this call apply to the next exposure.
             ProcessRetCode(roiManager.SetROI(), "Unable to set ROI!");
@@ -1864,12 +1869,12 @@ namespace ASCOM.SDK2
             // image as this exposure's result.
             mImageReady = false;
             ProcessRetCode(sdk2.StartAcquisition(), "Could not start acquisition");
+            // The state is set before the worker starts, so it cannot overwrite the worker's idle.
+            cameraState = CameraStates.cameraExposing;
             // The wait runs on a separate thread, so StartExposure returns at once and the caller
             // polls CameraState and ImageReady.
             worker = new Thread(new ParameterizedThreadStart(ExposeThread));
             worker.Start(this);
-            // The state is set after the worker has started.
-            cameraState = CameraStates.cameraExposing;
         }
 
         /// <summary>
@@ -1880,18 +1885,27 @@ namespace ASCOM.SDK2
         static void ExposeThread(object param)
         {
             Camera camera = param as Camera;
-            // A failed wait throws here, on the worker thread, not to the caller of StartExposure.
-            camera.ProcessRetCode(camera.sdk2.WaitForAcquisition(), "Error waiting for acquisition to complete");
-            if(camera.acquisitionAborted)
-                camera.cameraState = CameraStates.cameraIdle;
-            else
+            try
             {
-                camera.cameraState = CameraStates.cameraDownload;
-                camera.ProcessRetCode(camera.GetImageFromCamera(), "Failed to get image from camera");
-                // ImageReady is set only after the download has filled lastImage. The state then
-                // returns to idle.
-                camera.mImageReady = true;
-                camera.cameraState = CameraStates.cameraIdle;
+                camera.ProcessRetCode(camera.sdk2.WaitForAcquisition(), "Error waiting for acquisition to complete");
+                if(camera.acquisitionAborted)
+                    camera.cameraState = CameraStates.cameraIdle;
+                else
+                {
+                    camera.cameraState = CameraStates.cameraDownload;
+                    camera.ProcessRetCode(camera.GetImageFromCamera(), "Failed to get image from camera");
+                    // ImageReady is set only after the download has filled lastImage. The state then
+                    // returns to idle.
+                    camera.mImageReady = true;
+                    camera.cameraState = CameraStates.cameraIdle;
+                }
+            }
+            catch (DriverException ex)
+            {
+                // A failed wait or download is not thrown on the worker thread: it ends in idle
+                // after an abort, else in the error state, without an image.
+                tl.LogMessage("ExposeThread", ex.Message);
+                camera.cameraState = camera.acquisitionAborted ? CameraStates.cameraIdle : CameraStates.cameraError;
             }
             // The worker field is cleared when the thread finishes.
             camera.worker = null;

@@ -146,7 +146,11 @@ namespace ASCOM.SDK2.Tests
             camera.StartY = 4;
             camera.NumX = 10;
             camera.NumY = 6;
-            DateTime before = DateTime.Now;
+            // Local time is put off UTC, so a start time in local time shows.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            DateTime before = DateTime.UtcNow;
             camera.StartExposure(0.25, true);
             Assert.Equal(CameraStates.cameraExposing, camera.CameraState);
             Assert.False(camera.ImageReady);
@@ -155,7 +159,9 @@ namespace ASCOM.SDK2.Tests
             AssertImage(camera, 0.25);
             Assert.Equal(0.25, camera.LastExposureDuration);
             DateTime start = DateTime.ParseExact(camera.LastExposureStartTime, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
-            Assert.InRange(start, before.AddSeconds(-1), DateTime.Now);
+            Assert.InRange(start, before.AddSeconds(-1), DateTime.UtcNow);
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
 
             // A dark frame is taken with the shutter closed: no light, as in no time.
             camera.StartExposure(0.25, false);
@@ -177,7 +183,11 @@ namespace ASCOM.SDK2.Tests
                 Assert.False(camera.ImageReady);
                 Assert.Throws<InvalidOperationException>(() => camera.ImageArray);
             }
+            // A disconnect in mid-exposure ends it in the error state.
+            camera.StartExposure(30, true);
             camera.Connected = false;
+            WaitFor(() => camera.CameraState == CameraStates.cameraError);
+            Assert.False(camera.ImageReady);
         }
 
         [Fact]
@@ -417,7 +427,7 @@ namespace ASCOM.SDK2.Tests
         public void CameraSelectionListsTheCamerasAndCameraIndexPicksTheOneConnected()
         {
             Camera camera = new Camera();
-            Assert.Equal(new[] { "Andor iXon Ultra: X-10234", "Andor USB iStar: ICCD-20417", "Andor iKon-XL: CCD-30581" }, camera.CameraSelection.Cast<string>());
+            Assert.Equal(new[] { "Andor EMCCD: CCD-10234", "Andor USB iStar: ICCD-20417", "Andor iKon-XL: CCD-30581" }, camera.CameraSelection.Cast<string>());
             camera.CameraIndex = 2;
             camera.Connected = true;
             Assert.Equal("CCD-1024", camera.SensorName);
@@ -438,7 +448,7 @@ namespace ASCOM.SDK2.Tests
             Assert.Equal(SensorType.Monochrome, camera.SensorType);
             Assert.Equal(16, camera.PixelSizeX);
             Assert.Equal(16, camera.PixelSizeY);
-            Assert.Equal(string.Join(Environment.NewLine, "Camera Model : EMCCD-512", "Camera Serial : X-10234", "SDK Version : 2.104", "Firmware Version : 3.12"), camera.GetInformation());
+            Assert.Equal(string.Join(Environment.NewLine, "Camera Model : EMCCD-512", "Camera Serial : CCD-10234", "SDK Version : 2.104", "Firmware Version : 3.12"), camera.GetInformation());
             Assert.Equal("Property BayerOffsetY get is not implemented", Assert.Throws<PropertyNotImplementedException>(() => camera.BayerOffsetY).Message);
             camera.Connected = false;
         }

@@ -7,7 +7,8 @@ namespace ASCOM.DeviceInterface
     {
         cameraIdle = 0,
         cameraExposing = 2,
-        cameraDownload = 4
+        cameraDownload = 4,
+        cameraError = 5
     }
 
     // The driver names no direction.

@@ -79,7 +79,7 @@ namespace ATMCD32CS
             new Head
             {
                 Serial = 10234, Model = "EMCCD-512", Width = 512, Height = 512, HEnd = 512, VEnd = 512, PixelSize = 16,
-                Caps = new AndorCapabilities { ulCameraType = 21, ulTriggerModes = 1 | 2 | 32, ulSetFunctions = 1 | 16 | 32 | 64 | 512, ulFeatures = 4 | 8 },
+                Caps = new AndorCapabilities { ulCameraType = 3, ulTriggerModes = 1 | 2 | 32, ulSetFunctions = 1 | 4 | 16 | 32 | 64 | 512, ulFeatures = 8 },
                 Amps = new[] { "Electron Multiplying", "Conventional" }, Flipped = new[] { false, true },
                 HSSpeeds = new[] { new float[] { 17, 10, 5, 1 }, new float[] { 3, 1, 0.08f } },
                 VSSpeeds = new[] { 0.3f, 0.5f, 0.9f, 1.7f, 3.3f }, FastestVSSpeed = 2, VSAmplitudes = 5,
@@ -101,7 +101,7 @@ namespace ATMCD32CS
             new Head
             {
                 Serial = 30581, Model = "CCD-1024", Width = 1024, Height = 1024, HEnd = 1024, VEnd = 1024, PixelSize = 13.5f,
-                Caps = new AndorCapabilities { ulCameraType = 28, ulTriggerModes = 1 | 32, ulSetFunctions = 1 | 128 | 512, ulFeatures = 4 | 8 | 536870912 | 1073741824 },
+                Caps = new AndorCapabilities { ulCameraType = 28, ulTriggerModes = 1 | 32, ulSetFunctions = 1 | 4 | 128 | 512, ulFeatures = 8 | 536870912 | 1073741824 },
                 Amps = new[] { "Conventional" }, Flipped = new[] { false },
                 HSSpeeds = new[] { new float[] { 5, 1, 0.1f } },
                 BitsPerPixel = new[] { new[] { 12, 16 }, new[] { 16 }, new[] { 16, 18 } },
@@ -509,7 +509,7 @@ namespace ATMCD32CS
 
         public uint CoolerON()
         {
-            uint ret = Check(Has(Cur.Caps.ulFeatures, 4), true);
+            uint ret = Check(Has(Cur.Caps.ulSetFunctions, 4), true);
             if (ret == DRV_SUCCESS)
             {
                 Cur.Cooler = true;
@@ -528,7 +528,7 @@ namespace ATMCD32CS
 
         public uint SetTemperature(int temperature)
         {
-            uint ret = Check(Has(Cur.Caps.ulFeatures, 4), temperature >= Cur.MinTemperature && temperature <= Cur.MaxTemperature);
+            uint ret = Check(Has(Cur.Caps.ulSetFunctions, 4), temperature >= Cur.MinTemperature && temperature <= Cur.MaxTemperature);
             if (ret == DRV_SUCCESS)
             {
                 Cur.SetPoint = temperature;
@@ -618,7 +618,7 @@ namespace ATMCD32CS
             }
         }
 
-        // Blocks until the exposure has run its time or has been aborted.
+        // Blocks until the exposure has run its time, or has been aborted and left no frame.
         public uint WaitForAcquisition()
         {
             lock (sync)
@@ -630,7 +630,7 @@ namespace ATMCD32CS
                 while (h.Initialized && Acquiring(h))
                     Monitor.Wait(sync, Math.Max(1, (int)Math.Ceiling((h.ExposureEnd - DateTime.Now).TotalMilliseconds)));
                 h.Waitable = false;
-                return DRV_SUCCESS;
+                return h.Frame != null ? DRV_SUCCESS : DRV_NO_NEW_DATA;
             }
         }
 
