@@ -755,10 +755,10 @@ namespace ASCOM.SDK2
         {
             get
             {
-                float d=0;
+                float temperature=0;
                 // The SDK's return code, not the temperature, picks the figure reported. Any code
                 // not listed gives 0.
-                switch (sdk2.GetTemperatureF(ref d))
+                switch (sdk2.GetTemperatureF(ref temperature))
                 {
                     case 20034: return 0;
                     case 20035: return 50;
@@ -782,9 +782,9 @@ namespace ASCOM.SDK2
         {
             get
             {
-                float d=0;
-                ProcessRetCode(this.sdk2.GetMaximumExposure(ref d),"Cannot get maximum exposure");
-                return d;
+                float maxExposure=0;
+                ProcessRetCode(this.sdk2.GetMaximumExposure(ref maxExposure),"Cannot get maximum exposure");
+                return maxExposure;
             }
         }
 
@@ -1114,12 +1114,12 @@ namespace ASCOM.SDK2
         {
             get
             {
-                float a = (float)pixelSize;
-                float b = (float)pixelSize;
+                float xSize = (float)pixelSize;
+                float ySize = (float)pixelSize;
                 // The return code is ignored. Both sizes start at 6.45.
-                sdk2.GetPixelSize(ref a, ref b);
-                tl.LogMessage("PixelSizeX Get", a.ToString());
-                return a;
+                sdk2.GetPixelSize(ref xSize, ref ySize);
+                tl.LogMessage("PixelSizeX Get", xSize.ToString());
+                return xSize;
             }
         }
 
@@ -1127,11 +1127,11 @@ namespace ASCOM.SDK2
         {
             get
             {
-                float a = (float)pixelSize;
-                float b = (float)pixelSize;
-                sdk2.GetPixelSize(ref a, ref b);
-                tl.LogMessage("PixelSizeY Get", b.ToString());
-                return b;
+                float xSize = (float)pixelSize;
+                float ySize = (float)pixelSize;
+                sdk2.GetPixelSize(ref xSize, ref ySize);
+                tl.LogMessage("PixelSizeY Get", ySize.ToString());
+                return ySize;
             }
         }
 
@@ -1218,9 +1218,9 @@ namespace ASCOM.SDK2
         private string GetCameraString()
         {
             // The CameraList index is the camera type.
-            uint modelName = this.CameraType;
+            uint cameraType = this.CameraType;
 
-            return CameraList[(int)modelName]+": "+GetSerialNumberString();
+            return CameraList[(int)cameraType]+": "+GetSerialNumberString();
         }
 
         private string GetSerialNumberString()
@@ -2150,12 +2150,12 @@ namespace ASCOM.SDK2
         /// </summary>
         public int GetMinShutterClosingTime()
         {
-            int min = 0;
-            int max = 0;
+            int minClosingTime = 0;
+            int minOpeningTime = 0;
             // The first value returned is used as the minimum closing time, and 40 is used when
             // the query fails.
-            if (sdk2.GetShutterMinTimes(ref min, ref max) == AndorSDK.DRV_SUCCESS)
-                return min;
+            if (sdk2.GetShutterMinTimes(ref minClosingTime, ref minOpeningTime) == AndorSDK.DRV_SUCCESS)
+                return minClosingTime;
             else
                 return 40;
         }
@@ -2165,12 +2165,12 @@ namespace ASCOM.SDK2
         /// </summary>
         public int GetMinShutterOpeningTime()
         {
-            int min = 0;
-            int max = 0;
+            int minClosingTime = 0;
+            int minOpeningTime = 0;
             // The second value returned is used as the minimum opening time, and 40 is used when
             // the query fails.
-            if (sdk2.GetShutterMinTimes(ref min, ref max) == AndorSDK.DRV_SUCCESS)
-                return max;
+            if (sdk2.GetShutterMinTimes(ref minClosingTime, ref minOpeningTime) == AndorSDK.DRV_SUCCESS)
+                return minOpeningTime;
             else
                 return 40;
         }
@@ -2253,12 +2253,12 @@ namespace ASCOM.SDK2
             uint pcb = 0;
             uint decode = 0;
             uint dummy1 = 0;
-            uint dummy2 = 0;
-            uint firmware = 0;
+            uint firmwareVersion = 0;
+            uint firmwareBuild = 0;
 
-            ProcessRetCode(sdk2.GetHardwareVersion(ref cpld, ref pcb, ref decode, ref dummy1, ref dummy2, ref firmware), "Cannot get firmware version");
+            ProcessRetCode(sdk2.GetHardwareVersion(ref cpld, ref pcb, ref decode, ref dummy1, ref firmwareVersion, ref firmwareBuild), "Cannot get firmware version");
             // Only the last two hardware fields make up the reported firmware text.
-            return dummy2 + "." + firmware;
+            return firmwareVersion + "." + firmwareBuild;
         }
 
         /// <summary>

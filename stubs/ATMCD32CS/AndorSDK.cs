@@ -252,14 +252,14 @@ namespace ATMCD32CS
             return ret;
         }
 
-        public uint GetHardwareVersion(ref uint cpld, ref uint pcb, ref uint decode, ref uint dummy1, ref uint dummy2, ref uint firmware)
+        public uint GetHardwareVersion(ref uint cpld, ref uint pcb, ref uint decode, ref uint dummy1, ref uint firmwareVersion, ref uint firmwareBuild)
         {
             uint ret = Check(true, true);
             if (ret == DRV_SUCCESS)
             {
                 cpld = pcb = decode = dummy1 = 1;
-                dummy2 = Cur.FirmwareVersion;
-                firmware = Cur.FirmwareBuild;
+                firmwareVersion = Cur.FirmwareVersion;
+                firmwareBuild = Cur.FirmwareBuild;
             }
             return ret;
         }
