@@ -209,7 +209,7 @@ namespace ASCOM.SDK2
         public bool CommandBool(string command, bool raw)
         {
             CheckConnected("CommandBool");
-            string ret = CommandString(command, raw);
+            CommandString(command, raw);
             throw new ASCOM.MethodNotImplementedException("CommandBool");
         }
 
@@ -452,9 +452,8 @@ namespace ASCOM.SDK2
             {
                 int w = 0, h = 0;
                 ProcessRetCode(this.sdk2.GetDetector(ref w, ref h), "Cannot get sensor dimensions");
-                int size = w;
-                tl.LogMessage("CameraXSize Get", size.ToString());
-                return size;
+                tl.LogMessage("CameraXSize Get", w.ToString());
+                return w;
             }
         }
 
@@ -729,7 +728,7 @@ namespace ASCOM.SDK2
             {
                 bool canStopExposure = true;
                 tl.LogMessage("CanStopExposure Get", canStopExposure.ToString());
-                return true;
+                return canStopExposure;
             }
         }
 
@@ -1032,7 +1031,7 @@ namespace ASCOM.SDK2
                 }
                 // UTC, to the second.
                 string exposureStartString = exposureStart.ToString("yyyy-MM-ddTHH:mm:ss");
-                tl.LogMessage("LastExposureStartTime Get", exposureStartString.ToString());
+                tl.LogMessage("LastExposureStartTime Get", exposureStartString);
                 return exposureStartString;
             }
         }
@@ -1398,7 +1397,7 @@ namespace ASCOM.SDK2
                     // speeds, a value of 7 becomes 3. Negative values are passed on unchanged.
                     if (value >= speeds)
                         value = (short)(speeds - 1);
-                    ProcessRetCode(sdk2. SetVSSpeed(value), "Cannot set VSSpeed");
+                    ProcessRetCode(sdk2.SetVSSpeed(value), "Cannot set VSSpeed");
                     currentVSSpeed = value;
                 }
             }
@@ -1461,7 +1460,7 @@ namespace ASCOM.SDK2
                     // Index 0 is labelled "Normal"; the others are labelled "+1", "+2" and so on
                     // by index.
                     if (i == 0)
-                        sr = ("Normal");
+                        sr = "Normal";
                     ret.Add(sr);
                 }
                 return ret;
